@@ -42,6 +42,7 @@ namespace RoundsRoulette.Tests
         public void OptionsMenu_SliderAndTogglesSaveTheConfig()
         {
             Scene();
+            EnableOnly(Modifiers.All.Select(m => m.Name).ToArray());
             var menu = Unbound.OpenMenu(RoulettePlugin.ModName);
             var texts = menu.transform.GetComponentsInChildren<TMPro.TextMeshProUGUI>().Select(t => t.text).ToList();
             Assert.Equal("ROUNDS ROULETTE", texts[0]);
@@ -52,6 +53,7 @@ namespace RoundsRoulette.Tests
             Assert.Equal(Modifiers.All.Count, toggles.Length);
             var low = toggles[Id("Low Gravity")];
             Assert.Equal("Low Gravity - Floaty jumps for everyone", low.GetComponent<TMPro.TextMeshProUGUI>().text);
+            Assert.True(low.isOn);
 
             slider.value = 0.25f;
             low.isOn = false;
@@ -60,7 +62,6 @@ namespace RoundsRoulette.Tests
             var config = File.ReadAllText(ConfigPath);
             Assert.Contains("SpinChance = 0.25", config);
             Assert.Contains("002_LowGravity = false", config);
-            low.isOn = true;
         }
 
         [Fact]
