@@ -334,6 +334,7 @@ namespace UnityEngine
             if (!c.Finished) Engine.routines.Add(c);
             return c;
         }
+        public void StopAllCoroutines() => Engine.routines.RemoveAll(r => r.owner == this);
     }
 
     /// <summary>A running coroutine; nested IEnumerators run in place of their parent until they end.</summary>

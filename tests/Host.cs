@@ -43,6 +43,7 @@ namespace RoundsRoulette.Tests
         {
             PhotonNetwork.InRoom = PhotonNetwork.IsMasterClient = PhotonNetwork.OfflineMode = false;
             GameModeManager.CurrentHandler = null;
+            Loader.GetComponent<RoulettePlugin>().StopAllCoroutines();
             Trigger("GameEnd");
             RoulettePlugin.Pending = null;
             RouletteToggle.On = true;
