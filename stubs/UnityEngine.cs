@@ -199,7 +199,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static float unscaledDeltaTime { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
     public static class Screen
@@ -218,7 +217,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
     }
 
@@ -294,7 +292,7 @@ namespace UnityEngine
             .SelectMany(t => t.gameObject.components.Where(c => !c.destroyed).OfType<T>()).ToArray();
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
@@ -308,7 +306,6 @@ namespace UnityEngine
             parent = p;
             p?.children.Add(this);
         }
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         internal IEnumerable<Transform> Tree() => new[] { this }.Concat(children.SelectMany(c => c.Tree()));
     }
 
@@ -343,12 +340,11 @@ namespace UnityEngine
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal MonoBehaviour owner;
         float until;
-        Coroutine waitFor;
         public bool Finished => stack.Count == 0;
 
         internal void Step()
         {
-            if (Time.unscaledTime < until || waitFor != null && !waitFor.Finished) return;
+            if (Time.unscaledTime < until) return;
             while (stack.Count > 0)
             {
                 var top = stack.Peek();
@@ -357,7 +353,6 @@ namespace UnityEngine
                 {
                     case IEnumerator inner: stack.Push(inner); continue;
                     case WaitForSecondsRealtime wait: until = Time.unscaledTime + wait.seconds; return;
-                    case Coroutine other: waitFor = other; return;
                     default: return;
                 }
             }
@@ -414,7 +409,6 @@ namespace UnityEngine
             pixels = new Color[width * height];
         }
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
         public static Texture2D whiteTexture { get; } = White();
         static Texture2D White()
@@ -518,7 +512,6 @@ namespace UnityEngine
             Time.deltaTime = Time.unscaledDeltaTime = deltaTime;
             Time.time += deltaTime;
             Time.unscaledTime += deltaTime;
-            Time.frameCount++;
             var live = Components().OfType<Behaviour>().Where(b => b.enabled).ToList();
             foreach (var b in live.Where(b => !b.started)) { b.started = true; Call(b, "Start"); }
             foreach (var b in live.Where(b => b.isActiveAndEnabled)) Call(b, "Update");

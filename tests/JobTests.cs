@@ -100,7 +100,8 @@ namespace RoundsRoulette.Tests
 
             PhotonNetwork.IsMasterClient = true;
             Press(KeyCode.F7);
-            Assert.Equal((typeof(RouletteToggle), "RPC_SyncOn", true), (NetworkingManager.SentToOthers.Last().type, NetworkingManager.SentToOthers.Last().method, (bool)NetworkingManager.SentToOthers.Last().data[0]));
+            var sent = Assert.Single(NetworkingManager.SentToOthers);
+            Assert.Equal((typeof(RouletteToggle), "RPC_SyncOn", true), (sent.type, sent.method, (bool)sent.data[0]));
             Unbound.RunHandshakes();
             Assert.Equal(2, NetworkingManager.SentToOthers.Count);
             Assert.True((bool)NetworkingManager.SentToOthers[1].data[0]);
