@@ -73,17 +73,20 @@ namespace BepInEx.Configuration
             }
         }
 
-        /// <summary>The stored value when the file has one that parses, else the default; the file is saved with it.</summary>
+        /// <summary>The stored value when the file has one that parses, else the default; the file is saved when that changes it.</summary>
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
             var line = lines.FirstOrDefault(l => l.Section == section && l.Key == key);
             if (line == null) lines.Add(line = new Line { Section = section, Key = key });
-            line.Description = description;
             var value = defaultValue;
             try { if (line.Value != null) value = (T)Convert.ChangeType(line.Value, typeof(T), CultureInfo.InvariantCulture); }
             catch (FormatException) { }
-            var entry = new ConfigEntry<T>(this, text => line.Value = text);
-            entry.Value = value;
+            var entry = new ConfigEntry<T>(this, text => line.Value = text, value);
+            var stored = entry.Text;
+            if (line.Value == stored && line.Description == description) return entry;
+            line.Value = stored;
+            line.Description = description;
+            Save();
             return entry;
         }
 
@@ -111,7 +114,9 @@ namespace BepInEx.Configuration
         readonly Action<string> store;
         T value;
 
-        internal ConfigEntry(ConfigFile file, Action<string> store) { this.file = file; this.store = store; }
+        internal ConfigEntry(ConfigFile file, Action<string> store, T value) { this.file = file; this.store = store; this.value = value; }
+
+        internal string Text => value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture);
 
         public T Value
         {
@@ -119,7 +124,7 @@ namespace BepInEx.Configuration
             set
             {
                 this.value = value;
-                store(value is bool b ? (b ? "true" : "false") : Convert.ToString(value, CultureInfo.InvariantCulture));
+                store(Text);
                 file.Save();
             }
         }

@@ -10,7 +10,6 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using UnboundLib.GameModes;
 
 namespace UnboundLib
 {
