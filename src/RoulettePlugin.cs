@@ -124,7 +124,7 @@ namespace RoundsRoulette
             }
             var waited = 0f;
             // Waits up to 4 seconds of unscaled time. If no result arrives, the round runs without
-            // modifiers.
+            // modifiers, and a result that arrives later is dropped when the round ends.
             while (Pending == null && waited < 4f)
             {
                 waited += Time.unscaledDeltaTime;
@@ -153,6 +153,7 @@ namespace RoundsRoulette
         private static IEnumerator OnRoundEnd(IGameModeHandler gm)
         {
             Clear();
+            Pending = null;
             yield break;
         }
 

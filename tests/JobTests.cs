@@ -154,6 +154,12 @@ namespace RoundsRoulette.Tests
             Assert.InRange(Time.unscaledTime - start, 3.99f, 4.1f);
             Assert.Null(spin.Wheel);
             Assert.Empty(RoulettePlugin.Active);
+
+            // The host's picks arrive after the wait: they are dropped, not applied next round.
+            NetworkingManager.RPC(typeof(RoulettePlugin), nameof(RoulettePlugin.RPC_Spin), new[] { Id("Low Gravity") }, 1);
+            Trigger("RoundEnd");
+            Assert.Null(Round().Wheel);
+            Assert.Empty(RoulettePlugin.Active);
         }
 
         [Fact]
