@@ -45,7 +45,6 @@ namespace RoundsRoulette.Tests
             GameModeManager.CurrentHandler = null;
             Loader.GetComponent<RoulettePlugin>().StopAllCoroutines();
             Trigger("GameEnd");
-            RoulettePlugin.Pending = null;
             RouletteToggle.On = true;
             if (RoulettePlugin.SpinChance.Value != 1f) RoulettePlugin.SpinChance.Value = 1f;
             NetworkingManager.SentToOthers.Clear();
