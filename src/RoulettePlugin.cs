@@ -106,9 +106,9 @@ namespace RoundsRoulette
                         ids.Add(primary);
                         // Double Wheel adds up to two other distinct enabled modifiers. If fewer
                         // are enabled, it adds fewer, possibly none.
-                        if (Modifiers.All[primary].Name == "Double Wheel")
+                        if (Modifiers.All[primary].Name == Modifiers.DoubleWheelName)
                         {
-                            var others = pool.Where(i => Modifiers.All[i].Name != "Double Wheel").ToList();
+                            var others = pool.Where(i => Modifiers.All[i].Name != Modifiers.DoubleWheelName).ToList();
                             for (var i = 0; i < 2 && others.Count > 0; i++)
                             {
                                 var pick = others[rng.Next(others.Count)];

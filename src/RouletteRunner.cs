@@ -73,8 +73,8 @@ namespace RoundsRoulette
             wheelLanded = true;
             // Double Wheel is hidden from the result once it has brought extra picks. It is shown
             // only when it is the sole id.
-            spinText = string.Join(" + ", ids.Where(i => ids.Length == 1 || all[i].Name != "Double Wheel").Select(i => all[i].Name).ToArray());
-            spinDesc = string.Join("   |   ", ids.Where(i => ids.Length == 1 || all[i].Name != "Double Wheel").Select(i => all[i].Desc).ToArray());
+            spinText = string.Join(" + ", ids.Where(i => ids.Length == 1 || all[i].Name != Modifiers.DoubleWheelName).Select(i => all[i].Name).ToArray());
+            spinDesc = string.Join("   |   ", ids.Where(i => ids.Length == 1 || all[i].Name != Modifiers.DoubleWheelName).Select(i => all[i].Desc).ToArray());
             yield return new WaitForSecondsRealtime(ids.Length > 1 ? 3.5f : 2.5f);
             wheelVisible = false;
             spinText = null;
