@@ -84,24 +84,24 @@ namespace RoundsRoulette
         {
             // Textures are built once and reused for every later spin.
             if (wheelTex != null) return;
-            const int res = 256; const int hr = 64;
-            const float thick = res - 2f;
-            const float inner = thick * 0.94f;
+            const int radius = 256; const int hubRadius = 64;
+            const float outer = radius - 2f;
+            const float inner = outer * 0.94f;
             wheelTex = new Texture2D(512, 512, TextureFormat.RGBA32, false) { filterMode = FilterMode.Bilinear };
             hubTex = new Texture2D(128, 128, TextureFormat.RGBA32, false) { filterMode = FilterMode.Bilinear };
             var gold = new Color(0.90f, 0.70f, 0.16f);
-            var gold2 = new Color(0.47f, 0.27f, 0.04f);
+            var darkGold = new Color(0.47f, 0.27f, 0.04f);
             var px = new Color[512 * 512];
             for (var x = 0; x < 512; x++)
             for (var y = 0; y < 512; y++)
             {
                 // Pixels are stored at x * 512 + y, so x is the row and y the column. dx and dy
                 // are offsets from the centre at 256.
-                var dx = y - res; var dy = res - x;
+                var dx = y - radius; var dy = radius - x;
                 var r = Mathf.Sqrt(dx * dx + dy * dy);
                 Color c;
-                if (r > thick) c = Color.clear;
-                else if (r > inner) c = (r > thick - 3f || r < inner + 3f) ? gold2 : gold;
+                if (r > outer) c = Color.clear;
+                else if (r > inner) c = (r > outer - 3f || r < inner + 3f) ? darkGold : gold;
                 else
                 {
                     // Adding half a segment centres segment 0 on angle zero instead of starting it
@@ -112,7 +112,7 @@ namespace RoundsRoulette
                     c = ang % SegAngle < 144f / Mathf.Max(r, 1f) ? gold : SegColors[(int)(ang / SegAngle) % Segments];
                 }
                 // Alpha falls to zero over the last 1.5 px of radius to soften the outer edge.
-                if (r > thick - 1.5f && r <= thick) c.a = thick - r;
+                if (r > outer - 1.5f && r <= outer) c.a = outer - r;
                 px[x * 512 + y] = c;
             }
             wheelTex.SetPixels(px);
@@ -121,8 +121,8 @@ namespace RoundsRoulette
             for (var x = 0; x < 128; x++)
             for (var y = 0; y < 128; y++)
             {
-                var r = Mathf.Sqrt((y - hr) * (y - hr) + (x - hr) * (x - hr));
-                hp[x * 128 + y] = r > hr - 1f ? Color.clear : r > hr - 18f ? gold : new Color(0.10f, 0.10f, 0.12f);
+                var r = Mathf.Sqrt((y - hubRadius) * (y - hubRadius) + (x - hubRadius) * (x - hubRadius));
+                hp[x * 128 + y] = r > hubRadius - 1f ? Color.clear : r > hubRadius - 18f ? gold : new Color(0.10f, 0.10f, 0.12f);
             }
             hubTex.SetPixels(hp);
             hubTex.Apply();
