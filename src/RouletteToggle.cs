@@ -84,8 +84,7 @@ namespace RoundsRoulette
             if (GameManager.instance != null && GameManager.instance.isPlaying) return false;
             if (rwfRoomHandler != null)
             {
-                var tr = Traverse.Create(rwfRoomHandler);
-                var instance = tr.Field("instance").GetValue();
+                var instance = Traverse.Create(rwfRoomHandler).Field("instance").GetValue();
                 if (instance != null && Traverse.Create(instance).Property("IsOpen").GetValue<bool>()) return true;
             }
             if (GameObject.Find("GamemodeMenu") != null) return true;
